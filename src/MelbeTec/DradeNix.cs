@@ -244,6 +244,7 @@ namespace MelbeTec {
         public static Texture2D ScaleTexture(Texture2D src, int width, int height, FilterMode mode=FilterMode.Trilinear)
         {
             Rect texR = new Rect(0, 0, width, height);
+            RenderTexture previous = RenderTexture.active;
 
             TextureGPUScale(src, width, height, mode);
 
@@ -252,6 +253,9 @@ namespace MelbeTec {
             Texture2D result = new Texture2D(width, height, TextureFormat.ARGB32, true);
             result.Resize(width, height);
             result.ReadPixels(texR, 0, 0, true);
+            RenderTexture rtt = RenderTexture.active;
+            RenderTexture.active = previous;
+            UnityEngine.Object.Destroy(rtt);
 
             return result;
         }
@@ -260,6 +264,7 @@ namespace MelbeTec {
                 if (dev.devType == devType) {
                     Texture2D downScaleTexture = ScaleTexture(captureTexture, dev.width, dev.height);
                     UnityEngine.Color[] pixcolor = downScaleTexture.GetPixels();
+                    UnityEngine.Object.Destroy(downScaleTexture);
                     for (uint y = 0; y < dev.height; y++) {
                         for (uint x = 0; x < dev.width; x++) {
                             UnityEngine.Color clr = pixcolor[dev.width * y + x];

@@ -48,7 +48,16 @@ namespace UnityEngine {
 
     public enum TextureFormat { ARGB32 = 5 }
 
-    public class Texture {
+    public class Object {
+        // frees what the object holds; Unity does it at the end of the frame, this stand-in at once
+        public static void Destroy(Object obj) {
+            Texture texture = obj as Texture;
+            if (texture != null)
+                texture.m_pixels = null;
+        }
+    }
+
+    public class Texture : Object {
         internal int m_width;
         internal int m_height;
         internal Color[] m_pixels;

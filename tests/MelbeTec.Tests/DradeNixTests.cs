@@ -143,6 +143,7 @@ public class DradeNixTests {
         m_nix.EnterSDKMode();
         m_nix.UpdateDevKeyLightFrameFromTexture(DradeNix.DEVTYPE_KEYBOARD, texture);
         AssertLedsShow(m_keyboard, RED, RED, GREEN, GREEN, BLUE, BLUE, WHITE, WHITE);
+        Assert.Null(RenderTexture.active);
     }
 
     [Fact]
