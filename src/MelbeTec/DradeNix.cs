@@ -95,7 +95,7 @@ namespace MelbeTec {
         }
 
         public void EnumerateDev() {
-            m_syncdevices = m_sdk.Enumerate(0);
+            m_syncdevices = m_sdk.Enumerate(DEVTYPE_ALL);
             devList.Clear();
             foreach (IAuraSyncDevice dev in m_syncdevices) {
                 Console.WriteLine("dev.Type: "+ dev.Type);
