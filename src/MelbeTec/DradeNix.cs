@@ -268,7 +268,7 @@ namespace MelbeTec {
                     for (uint y = 0; y < dev.height; y++) {
                         for (uint x = 0; x < dev.width; x++) {
                             UnityEngine.Color clr = pixcolor[dev.width * y + x];
-                            dev.lightArray[dev.width * (dev.height - 1 - y) + x].Color = RGBToUInt((uint)((float)255 * clr.r), (uint)((float)255 * clr.g), (uint)((float)255 * clr.b), 0);
+                            dev.lightArray[dev.width * (dev.height - 1 - y) + x].Color = RGBToUInt((uint)(255 * clr.r), (uint)(255 * clr.g), (uint)(255 * clr.b), 0);
                         }
                     }
                     ApplyKeyLight(dev.device);
@@ -540,7 +540,7 @@ namespace MelbeTec {
             byte[] imagedata = texture.EncodeToPNG();
             MemoryStream ms_image = new MemoryStream(imagedata);
             ms_image.Seek(0, SeekOrigin.Begin);
-            Image img = (Image)Image.FromStream(ms_image);
+            Image img = Image.FromStream(ms_image);
             ms_image.Close();
             ms_image = null;
 
