@@ -10,7 +10,6 @@ using AsusAuraAnimation;
 
 using UnityEngine;
 using System.Threading;
-using System.Runtime.CompilerServices;
 
 
 namespace MelbeTec {
