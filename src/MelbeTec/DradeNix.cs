@@ -608,15 +608,11 @@ namespace MelbeTec {
             return;
         }
 
-        private static readonly object _object = new object();
+        private static readonly object m_applyLock = new object();
 
         private static void ApplyKeyLightThread(object device) {
-            object locker = _object;
-            Monitor.Enter(locker);
-            try {
+            lock (m_applyLock) {
                 (device as IAuraSyncDevice).Apply();
-            } finally {
-                Monitor.Exit(locker);
             }
         }
 
