@@ -27,7 +27,7 @@ namespace MelbeTec {
     public class DradeNix {
         private const string OBJECT_STRING = "AsRogAuraService.ServiceMediator";
 
-        private const string AURASDK_CLDID = "{05921124-5057-483E-A037-E9497B523590}";
+        private const string AURASDK_CLSID = "{05921124-5057-483E-A037-E9497B523590}";
         private const string AURASDK_PROGID = "aura.sdk.1";
 
         // Lua and XmlScript Message
