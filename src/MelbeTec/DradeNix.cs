@@ -9,7 +9,6 @@ using AsusAuraAnimation;
 
 
 using UnityEngine;
-using System.Threading;
 
 
 namespace MelbeTec {
